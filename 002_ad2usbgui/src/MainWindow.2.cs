@@ -215,7 +215,7 @@ public partial class MainWindow : Gtk.Window
 		try
 		{
 			InsertTextView("Loding modules. To remove modules use the modules tab under the about menu",false,true,true);
-			string moduledir=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location) , "modules" + Path.DirectorySeparatorChar);
+			string moduledir=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location) , "modules" + System.IO.Path.DirectorySeparatorChar);
 			DirectoryInfo dinfo = new DirectoryInfo(moduledir);
 			FileInfo[] Files = dinfo.GetFiles("*.dll");
 			foreach(FileInfo file in Files)
@@ -312,10 +312,10 @@ public partial class MainWindow : Gtk.Window
 			qf.ProcessKPEMessage=new ProcessKPEMessageDelegate(ProcessKPEMessage);
 
 			qf.m_exe=Assembly.GetEntryAssembly();
-			qf.m_resourcePath = Path.Combine ( Path.GetDirectoryName(qf.m_exe.Location) , "resources" + Path.DirectorySeparatorChar);
-			qf.m_extra_resourcePath=Path.Combine ( Path.GetDirectoryName(qf.m_exe.Location) , "myresources" + Path.DirectorySeparatorChar);
+			qf.m_resourcePath = System.IO.Path.Combine ( System.IO.Path.GetDirectoryName(qf.m_exe.Location) , "resources" + System.IO.Path.DirectorySeparatorChar);
+			qf.m_extra_resourcePath=System.IO.Path.Combine ( System.IO.Path.GetDirectoryName(qf.m_exe.Location) , "myresources" + System.IO.Path.DirectorySeparatorChar);
 			qf.m_configmanager =ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).GetSection("AD2USBConfig") as AD2USBConfig;
-			string configpath = Path.Combine ( Path.GetDirectoryName(qf.m_exe.Location) , configfile_name);
+			string configpath = System.IO.Path.Combine ( System.IO.Path.GetDirectoryName(qf.m_exe.Location) , configfile_name);
 	
 			qf.ReadConfig = new ReadConfigDelegate(ReadConfig);
 			qf.GetImageFromCache = new GetImageFromCacheDeligate(GetImageFromCache);
@@ -335,15 +335,15 @@ public partial class MainWindow : Gtk.Window
 			Pango.FontDescription myfont=new Pango.FontDescription();
 			myfont.Family="Monospace";
 			// Pango sizes are in Pango units. A font size of 10 becomes 10 times PangoScale.
-			myfont.Size=Pango.Scale.PangoScale*qf.m_Config.m_fontsize;
+			myfont.Size=(int)(Pango.Scale.PangoScale*qf.m_Config.m_fontsize);
 			txtLog.ModifyFont(myfont);
 			// Thirty-two spaces fill the two 16-character rows that UpdateDisplay draws, so the
 			// first display shows a blank screen.
 			qf.m_Message.Text="                                ";
 			UpdateDisplay();
 
-			string serversecurepath=Path.Combine ( Path.GetDirectoryName(qf.m_exe.Location) , "serverCert.p12");
-			string clientsecurepath=Path.Combine ( Path.GetDirectoryName(qf.m_exe.Location) , "clientCert.p12");
+			string serversecurepath=System.IO.Path.Combine ( System.IO.Path.GetDirectoryName(qf.m_exe.Location) , "serverCert.p12");
+			string clientsecurepath=System.IO.Path.Combine ( System.IO.Path.GetDirectoryName(qf.m_exe.Location) , "clientCert.p12");
 			X509Certificate2 cert=null;
 			X509Certificate2 cert2=null;
 			X509Certificate2Collection certCollection=null;
@@ -561,7 +561,7 @@ public partial class MainWindow : Gtk.Window
 		string[] names = qf.m_exe.GetManifestResourceNames();
 		//we are going to check the passed filename first for the file if it fails
 		//then we will try the passed file in the resource dirs if that fails we use the alt name
-		ImgPath = Path.Combine(qf.m_extra_resourcePath,ImageFile);
+		ImgPath = System.IO.Path.Combine(qf.m_extra_resourcePath,ImageFile);
 		if (File.Exists(ImgPath))
 		{
 			Gtk.Image imgz = new Gtk.Image (ImgPath);
@@ -570,7 +570,7 @@ public partial class MainWindow : Gtk.Window
 		}
 		else
 		{
-			ImgPath = Path.Combine(qf.m_resourcePath,ImageFile);
+			ImgPath = System.IO.Path.Combine(qf.m_resourcePath,ImageFile);
 			if (File.Exists(ImgPath))
 			{
 				Gtk.Image imgz = new Gtk.Image (ImgPath);
@@ -590,7 +590,7 @@ public partial class MainWindow : Gtk.Window
 				}
 				if(!success)
 				{
-					ImgPath = Path.Combine(qf.m_resourcePath,alt);
+					ImgPath = System.IO.Path.Combine(qf.m_resourcePath,alt);
 					if (File.Exists(ImgPath))
 					{
 						Gtk.Image imgz = new Gtk.Image (ImgPath);
@@ -1942,7 +1942,7 @@ public partial class MainWindow : Gtk.Window
 	/// </summary>
 	public void ReadConfig()
 	{
-		string configpath = Path.Combine ( Path.GetDirectoryName(qf.m_exe.Location) , configfile_name);
+		string configpath = System.IO.Path.Combine ( System.IO.Path.GetDirectoryName(qf.m_exe.Location) , configfile_name);
 		Configuration userConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 		Console.WriteLine("Loading configfile " + userConfig.FilePath);
 		qf.m_Config.m_log_file_name = Convert.ToString(ConfigurationSettings.AppSettings["log_file_name"]);
@@ -2498,7 +2498,7 @@ public partial class MainWindow : Gtk.Window
 	{
 		XmlDocument doc = new XmlDocument();
 		doc.XmlResolver = null;
-		string configpath = Path.Combine ( Path.GetDirectoryName(qf.m_exe.Location) , configfile_name);
+		string configpath = System.IO.Path.Combine ( System.IO.Path.GetDirectoryName(qf.m_exe.Location) , configfile_name);
 
 		doc.Load(configpath);
 		XmlNode node = doc.SelectSingleNode("configuration/appSettings");
@@ -2526,8 +2526,8 @@ public partial class MainWindow : Gtk.Window
 		XmlDocument doc = new XmlDocument();
 		doc.XmlResolver = null;
 		string docpath,baseitem;
-		string mysettings = Path.Combine ( Path.GetDirectoryName(qf.m_exe.Location) , "mysettings.config");
-		string origsetings = Path.Combine ( Path.GetDirectoryName(qf.m_exe.Location) , configfile_name);
+		string mysettings = System.IO.Path.Combine ( System.IO.Path.GetDirectoryName(qf.m_exe.Location) , "mysettings.config");
+		string origsetings = System.IO.Path.Combine ( System.IO.Path.GetDirectoryName(qf.m_exe.Location) , configfile_name);
 		if(File.Exists(mysettings))
 		{
 			docpath=mysettings;
@@ -2657,7 +2657,7 @@ public partial class MainWindow : Gtk.Window
 	/// </summary>
 	protected void OnLoadmoduleActionActivated (object sender, System.EventArgs e)
 	{
-		string moduledir=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location) , "modules" + Path.DirectorySeparatorChar);
+		string moduledir=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location) , "modules" + System.IO.Path.DirectorySeparatorChar);
 		FileChooserDialog openfiledlg = new FileChooserDialog ("Select the module zip file to install",this,FileChooserAction.Open,
 		                                                       "Cancel",ResponseType.Cancel,
 		                                                       "Open",ResponseType.Accept);

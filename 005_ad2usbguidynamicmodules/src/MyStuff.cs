@@ -11,13 +11,8 @@ using System.Net.Mail;
 using Gtk;
 using Glade;
 
-using utils;
-using ad2usbgui.gui;
 
 using ad2usbgui.dynamic.api;
-using ad2usbgui.gui.quantumgui;
-using ad2usbgui.kernel;
-using ad2usbgui.utils;
 
 namespace ad2usbgui.dynamic.modules
 {

@@ -9,7 +9,7 @@ namespace ad2usbgui.@dynamic.api
         String getVersion();
         String getDescription();
 
-        int init(Object mywindow);
+        int init(System.Object mywindow);
     }
     
     /// <summary>
