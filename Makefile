@@ -16,7 +16,11 @@ MODULE_DLLS = $(MODULES)/MyExample.dll $(MODULES)/keypad.dll $(MODULES)/MyStuff.
 MODULE_REFS = $(GTK) -pkg:glade-sharp-2.0 -r:$(EXE)
 TESTS = $(BIN)/tests.dll
 
-all: $(EXE) $(MODULE_DLLS)
+all: $(EXE) $(MODULE_DLLS) $(BIN)/ptysignals.so
+
+$(BIN)/ptysignals.so: stubs/ptysignals.c
+	@mkdir -p $(BIN)
+	gcc -shared -fPIC -o $@ $< -ldl
 
 $(BIN)/%.dll: stubs/%.cs
 	@mkdir -p $(BIN)
@@ -47,7 +51,7 @@ $(TESTS): all $(wildcard tests/*.cs)
 		$(patsubst %,-r:%,$(MODULE_DLLS)) $(wildcard tests/*.cs)
 
 test: $(TESTS)
-	cd $(BIN) && xvfb-run -a nunit-console -nologo tests.dll
+	cd $(BIN) && xvfb-run -a env LD_PRELOAD=$$PWD/ptysignals.so nunit-console -nologo tests.dll
 
 clean:
 	rm -rf $(BIN)
