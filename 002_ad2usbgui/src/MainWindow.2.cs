@@ -1392,8 +1392,10 @@ public partial class MainWindow : Gtk.Window
 		}
 		if(!updated)
 		{
-			if(name.Length == 0){name=Buffer.Substring(5,7);}
-			string data=Buffer.Substring(13,2);
+			// A new address has no earlier state to merge with, so it starts from zero and its row
+			// is named by the address.
+			if(name.Length == 0){name=expaddress.ToString();}
+			string data=((estate > 0) ? eind : 0).ToString("x");
 			
 			UInt32 temp = ~ eind;
 			string szloop=temp.ToString("X");
@@ -1472,8 +1474,8 @@ public partial class MainWindow : Gtk.Window
 		}
 		if(!updated)
 		{
-			if(name.Length == 0){name=Buffer.Substring(5,7);}
-			string data=Buffer.Substring(13,2);
+			if(name.Length == 0){name=expaddress.ToString();}
+			string data=((estate > 0) ? eind : 0).ToString("x");
 			UInt32 temp = ~ eind;
 			string szloop=temp.ToString("X");
 			szloop=szloop.Substring(szloop.Length-2);
