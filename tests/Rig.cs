@@ -203,17 +203,24 @@ namespace ad2usbgui.tests
 		}
 
 		/// <summary>
-		/// Answers the next dialog that opens with the given response, after act has filled it in.
+		/// Answers the next dialog that opens with the given response, a tick after act has filled
+		/// it in (a file chooser takes its file name in the background).
 		/// </summary>
 		public static void Answer<T>(ResponseType response, Action<T> act = null) where T : Dialog
 		{
-			GLib.Timeout.Add(200, delegate
+			bool filled = false;
+			GLib.Timeout.Add(300, delegate
 			{
 				foreach (Window top in Window.ListToplevels())
 				{
 					if (top is T && top.Visible)
 					{
-						if (act != null) { act((T)top); }
+						if (!filled && act != null)
+						{
+							act((T)top);
+							filled = true;
+							return true;
+						}
 						((T)top).Respond(response);
 						return false;
 					}
