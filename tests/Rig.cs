@@ -229,6 +229,26 @@ namespace ad2usbgui.tests
 			});
 		}
 
+		/// <summary>
+		/// Hands the widget a key press, as the window system would.
+		/// </summary>
+		public static void Key(Widget widget, uint keyval, Gdk.ModifierType state)
+		{
+			Gdk.Event ev = Gdk.EventHelper.New(Gdk.EventType.KeyPress);
+			// GdkEventKey: state at byte 24, keyval at byte 28.
+			System.Runtime.InteropServices.Marshal.WriteInt32(ev.Handle, 24, (int)state);
+			System.Runtime.InteropServices.Marshal.WriteInt32(ev.Handle, 28, (int)keyval);
+			widget.ProcessEvent(ev);
+		}
+
+		/// <summary>
+		/// Hands the widget a mouse button press or release.
+		/// </summary>
+		public static void Mouse(Widget widget, Gdk.EventType type)
+		{
+			widget.ProcessEvent(Gdk.EventHelper.New(type));
+		}
+
 		public static int FreePort()
 		{
 			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
