@@ -47,8 +47,8 @@ $(eval $(call module,MyStuff,005_ad2usbguidynamicmodules,-r:System.Xml,glade-mys
 $(eval $(call module,webkit,006_ad2usbguidynamicmodules,-r:$(BIN)/webkit-sharp.dll,glade-webkit.glade))
 
 $(TESTS): all $(wildcard tests/*.cs)
-	$(MCS) -target:library -out:$@ $(MODULE_REFS) -pkg:nunit -r:System.Configuration -r:$(BIN)/webkit-sharp.dll \
-		$(patsubst %,-r:%,$(MODULE_DLLS)) $(wildcard tests/*.cs)
+	$(MCS) -target:library -out:$@ $(MODULE_REFS) -pkg:nunit -r:System.Configuration -r:ICSharpCode.SharpZipLib -r:$(BIN)/webkit-sharp.dll \
+		$(wildcard tests/*.cs)
 
 test: $(TESTS)
 	cd $(BIN) && xvfb-run -a env LD_PRELOAD=$$PWD/ptysignals.so nunit-console -nologo tests.dll
