@@ -234,7 +234,7 @@ namespace ad2usbgui.tests
 		/// </summary>
 		public static void Key(Widget widget, uint keyval, Gdk.ModifierType state)
 		{
-			Gdk.Event ev = Gdk.EventHelper.New(Gdk.EventType.KeyPress);
+			Gdk.Event ev = Event(widget, Gdk.EventType.KeyPress);
 			// GdkEventKey: state at byte 24, keyval at byte 28.
 			System.Runtime.InteropServices.Marshal.WriteInt32(ev.Handle, 24, (int)state);
 			System.Runtime.InteropServices.Marshal.WriteInt32(ev.Handle, 28, (int)keyval);
@@ -246,7 +246,17 @@ namespace ad2usbgui.tests
 		/// </summary>
 		public static void Mouse(Widget widget, Gdk.EventType type)
 		{
-			widget.ProcessEvent(Gdk.EventHelper.New(type));
+			widget.ProcessEvent(Event(widget, type));
+		}
+
+		/// <summary>
+		/// An event on the widget's own window (byte 8), which GTK wants shown.
+		/// </summary>
+		private static Gdk.Event Event(Widget widget, Gdk.EventType type)
+		{
+			Gdk.Event ev = Gdk.EventHelper.New(type);
+			System.Runtime.InteropServices.Marshal.WriteIntPtr(ev.Handle, 8, widget.GdkWindow.Handle);
+			return ev;
 		}
 
 		public static int FreePort()
