@@ -63,7 +63,7 @@ namespace ad2usbgui
 			{
 				if (m_read.IsFaulted || m_read.IsCanceled || m_read.Result <= 0)
 				{
-					Console.WriteLine("AlarmDecoder socket closed");
+					Console.WriteLine("AlarmDecoder socket closed {0}", m_read.Exception);
 					connected = false;
 					m_client.Close();
 					return;

@@ -24,6 +24,7 @@ namespace ad2usbgui
 		{
 			public TcpClient tcp;
 			public Stream stream;
+			public Task handshake;
 			public Task<int> read;
 			public byte[] buffer = new byte[1024];
 		}
@@ -59,28 +60,31 @@ namespace ad2usbgui
 				Client c = new Client();
 				c.tcp = m_listener.AcceptTcpClient();
 				c.stream = c.tcp.GetStream();
-				try
+				if (m_secure)
 				{
-					if (m_secure)
-					{
-						// The handshake waits at most five seconds for a client that says nothing.
-						c.tcp.ReceiveTimeout = 5000;
-						SslStream ssl = new SslStream(c.stream, false);
-						ssl.AuthenticateAsServer(m_cert, false, System.Security.Authentication.SslProtocols.Tls12, false);
-						c.tcp.ReceiveTimeout = 0;
-						c.stream = ssl;
-					}
-					m_clients.Add(c);
-					Console.WriteLine("Socket server client connected: {0}", c.tcp.Client.RemoteEndPoint);
+					SslStream ssl = new SslStream(c.stream, false);
+					c.handshake = ssl.AuthenticateAsServerAsync(m_cert, false, System.Security.Authentication.SslProtocols.Tls12, false);
+					c.stream = ssl;
 				}
-				catch (Exception e)
-				{
-					Console.WriteLine("Socket server client refused: {0}", e.Message);
-					c.tcp.Close();
-				}
+				m_clients.Add(c);
+				Console.WriteLine("Socket server client connected: {0}", c.tcp.Client.RemoteEndPoint);
 			}
 			foreach (Client c in m_clients.ToArray())
 			{
+				// A secure client takes part once its handshake is done.
+				if (c.handshake != null)
+				{
+					if (!c.handshake.IsCompleted)
+					{
+						continue;
+					}
+					if (c.handshake.IsFaulted)
+					{
+						Drop(c);
+						continue;
+					}
+					c.handshake = null;
+				}
 				if (c.read != null && c.read.IsCompleted)
 				{
 					if (c.read.IsFaulted || c.read.IsCanceled || c.read.Result <= 0)
@@ -105,7 +109,7 @@ namespace ad2usbgui
 		{
 			foreach (Client c in m_clients.ToArray())
 			{
-				if (c == except)
+				if (c == except || c.handshake != null)
 				{
 					continue;
 				}
