@@ -123,8 +123,6 @@ class Device:
                     self.conn = None
 
     def serve(self, conn):
-        with self.lock:
-            self.conn = conn
         pending = ""
         while True:
             try:
@@ -167,6 +165,8 @@ def main():
     def accept():
         while True:
             conn, _ = server.accept()
+            with device.lock:
+                device.conn = conn
             print("-- client connected", flush=True)
             threading.Thread(target=device.serve, args=(conn,), daemon=True).start()
     threading.Thread(target=accept, daemon=True).start()
