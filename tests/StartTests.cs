@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Gtk;
 using NUnit.Framework;
 
 namespace ad2usbgui.tests
@@ -40,6 +41,45 @@ namespace ad2usbgui.tests
 				string log = File.ReadAllText(Path.Combine(dir, "exception_error_log.txt"));
 				StringAssert.Contains("Subject: Initialize", log);
 				Assert.IsFalse(app.p.HasExited);
+			}
+		}
+	
+		/// <summary>
+		/// Runs the main loop until act ends it; false when it was still running after ten seconds.
+		/// </summary>
+		private static bool Ends(Func<bool> act)
+		{
+			bool ended = true;
+			GLib.Timeout.Add(100, delegate { return act(); });
+			uint guard = GLib.Timeout.Add(10000, delegate { ended = false; Application.Quit(); return false; });
+			Application.Run();
+			GLib.Source.Remove(guard);
+			return ended;
+		}
+
+		/// <summary>
+		/// System > Exit closes the log file and ends the main loop; closing the window tells the
+		/// modules and ends it.
+		/// </summary>
+		[Test]
+		public void ExitAndClosingTheWindowEndTheProgram()
+		{
+			using (Rig rig = new Rig())
+			{
+				StreamWriter stream = new StreamWriter(Path.GetTempFileName());
+				typeof(MainWindow).GetField("m_LogStream", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(rig.w, stream);
+				Assert.IsTrue(Ends(() => { rig.Get<Gtk.Action>("ExitAction").Activate(); return false; }));
+				Assert.Throws<ObjectDisposedException>(() => stream.Write("x"));
+				bool told = false;
+				rig.qf.OnDestroy += delegate { told = true; };
+				Assert.IsTrue(Ends(() =>
+				{
+					Gdk.Event delete = Gdk.EventHelper.New(Gdk.EventType.Delete);
+					System.Runtime.InteropServices.Marshal.WriteIntPtr(delete.Handle, 8, rig.w.GdkWindow.Handle);
+					rig.w.ProcessEvent(delete);
+					return false;
+				}));
+				Assert.IsTrue(told);
 			}
 		}
 	}
