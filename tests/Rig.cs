@@ -268,10 +268,25 @@ namespace ad2usbgui.tests
 			return port;
 		}
 
+		/// <summary>
+		/// Closes this window's sockets and lets the finalizers run now, before the next test
+		/// opens sockets of its own.
+		/// </summary>
 		public void Dispose()
 		{
 			w.b_halt = true;
 			w.Destroy();
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			if (qf.m_socketclient != null)
+			{
+				((TcpClient)typeof(SocketClient).GetField("m_client", flags).GetValue(qf.m_socketclient)).Close();
+			}
+			if (qf.m_socketserver != null)
+			{
+				((TcpListener)typeof(TcpServer).GetField("m_listener", flags).GetValue(qf.m_socketserver)).Stop();
+			}
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 		}
 	}
 }
