@@ -62,6 +62,9 @@ public partial class MainWindow : Gtk.Window
 		AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 
 		Build ();
+		// ShowAll in Build also shows the menu items of the hidden System action; they are hidden
+		// again until the Ready state makes the action visible.
+		foreach (Widget proxy in SystemAction.Proxies) { proxy.Hide(); }
 		UIManager uimanager=this.UIManager;
 		// On the Mac the items are moved into the application menu and the in-window menubar is
 		// hidden. The widget paths must match the menu XML used in Build.
