@@ -15,7 +15,6 @@ namespace ad2usbgui
 	/// </summary>
 	public class SocketClient
 	{
-		private MainWindow m_window;
 		private string m_host;
 		private int m_port;
 		private X509Certificate2Collection m_certs;
@@ -29,7 +28,6 @@ namespace ad2usbgui
 
 		public SocketClient(MainWindow window, string host, int port, X509Certificate2Collection certs, bool secure)
 		{
-			m_window = window;
 			m_host = host;
 			m_port = port;
 			m_certs = certs;
