@@ -17,12 +17,19 @@ namespace ad2usbgui.tests
 			zip.Write(data, 0, data.Length);
 		}
 
+		private static string NewModulesFolder(out string modules)
+		{
+			string root = Path.Combine(Path.GetTempPath(), "ad2zip-" + Guid.NewGuid().ToString("N"));
+			modules = Path.Combine(root, "modules") + "/";
+			Directory.CreateDirectory(modules);
+			return root;
+		}
+
 		[Test]
 		public void InstallFromZipKeepsEntriesInsideModules()
 		{
-			string root = Path.Combine(Path.GetTempPath(), "ad2zip-" + Guid.NewGuid().ToString("N"));
-			string modules = Path.Combine(root, "modules") + "/";
-			Directory.CreateDirectory(modules);
+			string modules;
+			string root = NewModulesFolder(out modules);
 			File.WriteAllText(modules + "extra.dll.disabled", "");
 			string zipfile = Path.Combine(root, "extra.zip");
 			using (ZipOutputStream zip = new ZipOutputStream(File.Create(zipfile)))
@@ -40,6 +47,26 @@ namespace ad2usbgui.tests
 				Assert.IsFalse(File.Exists(modules + "extra.dll.disabled"));
 				Assert.IsFalse(File.Exists(Path.Combine(root, "outside.dll")));
 				Assert.IsFalse(rig.w.ExtractModuleZipFile(Path.Combine(root, "damaged.zip"), null, modules));
+			}
+		}
+
+		[Test]
+		public void InstallFromZipKeepsAnExistingConfig()
+		{
+			string modules;
+			string root = NewModulesFolder(out modules);
+			File.WriteAllText(modules + "keypadplugin.config", "mine");
+			string zipfile = Path.Combine(root, "keypad.zip");
+			using (ZipOutputStream zip = new ZipOutputStream(File.Create(zipfile)))
+			{
+				Add(zip, "keypad/keypadplugin.config", "theirs");
+				Add(zip, "keypad/keypad.dll", "module");
+			}
+			using (Rig rig = new Rig())
+			{
+				Assert.IsTrue(rig.w.ExtractModuleZipFile(zipfile, null, modules));
+				Assert.AreEqual("mine", File.ReadAllText(modules + "keypadplugin.config"));
+				Assert.AreEqual("module", File.ReadAllText(modules + "keypad.dll"));
 			}
 		}
 

@@ -2789,6 +2789,7 @@ public partial class MainWindow : Gtk.Window
 							if(File.Exists(System.IO.Path.Combine(outFolder,fileName)))
 							{
 								InsertTextView("Found existing config " + fileName + " not overwriting update manually if needed from module folder",false,true,true);
+								continue;
 							}
 						}
 						if(exten == ".dll")
