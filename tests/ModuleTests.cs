@@ -91,7 +91,7 @@ namespace ad2usbgui.tests
 		}
 
 		[Test]
-		public void MyStuffMailsArmAndDisarm()
+		public void MyStuffMailsArmDisarmAndOffline()
 		{
 			int port = Rig.FreePort();
 			using (Proc smtp = new Proc("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:" + port))
@@ -108,6 +108,9 @@ namespace ad2usbgui.tests
 					device.Send("ready");
 					smtp.WaitFor("Subject: AD2USBGUI Alert: System Disarmed", 20);
 					StringAssert.Contains("To: owner@localhost", smtp.Output);
+					App.CloseWindow();
+					smtp.WaitFor("Subject: AD2USBGUI Alert: System Offline", 20);
+					Assert.IsTrue(app.p.WaitForExit(20000));
 				}
 			}
 		}

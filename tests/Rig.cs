@@ -109,6 +109,51 @@ namespace ad2usbgui.tests
 		{
 			return new Proc("mono", "alarmdecodergui.exe", dir);
 		}
+
+		[System.Runtime.InteropServices.DllImport("libX11.so.6")]
+		private static extern IntPtr XOpenDisplay(string name);
+		[System.Runtime.InteropServices.DllImport("libX11.so.6")]
+		private static extern IntPtr XDefaultRootWindow(IntPtr display);
+		[System.Runtime.InteropServices.DllImport("libX11.so.6")]
+		private static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+		[System.Runtime.InteropServices.DllImport("libX11.so.6")]
+		private static extern int XFetchName(IntPtr display, IntPtr w, out string name);
+		[System.Runtime.InteropServices.DllImport("libX11.so.6")]
+		private static extern IntPtr XInternAtom(IntPtr display, string name, bool only_if_exists);
+		[System.Runtime.InteropServices.DllImport("libX11.so.6")]
+		private static extern int XSendEvent(IntPtr display, IntPtr w, bool propagate, IntPtr mask, long[] xevent);
+		[System.Runtime.InteropServices.DllImport("libX11.so.6")]
+		private static extern int XCloseDisplay(IntPtr display);
+
+		/// <summary>
+		/// Asks the program's main window to close (WM_DELETE_WINDOW), as a window manager does
+		/// when the user closes it; the Xvfb display has no window manager of its own.
+		/// </summary>
+		public static void CloseWindow()
+		{
+			IntPtr display = XOpenDisplay(null), root, parent, children;
+			int count;
+			XQueryTree(display, XDefaultRootWindow(display), out root, out parent, out children, out count);
+			for (int i = 0; i < count; i++)
+			{
+				IntPtr w = System.Runtime.InteropServices.Marshal.ReadIntPtr(children, i * IntPtr.Size);
+				string name;
+				if (XFetchName(display, w, out name) != 0 && name.StartsWith("AlarmDecoder Keypad App"))
+				{
+					// An XClientMessageEvent: type, serial, send_event, display, window, message_type,
+					// format, then the protocol atom and the time.
+					long[] xevent = new long[24];
+					xevent[0] = 33;
+					xevent[3] = (long)display;
+					xevent[4] = (long)w;
+					xevent[5] = (long)XInternAtom(display, "WM_PROTOCOLS", false);
+					xevent[6] = 32;
+					xevent[7] = (long)XInternAtom(display, "WM_DELETE_WINDOW", false);
+					XSendEvent(display, w, false, IntPtr.Zero, xevent);
+				}
+			}
+			XCloseDisplay(display);
+		}
 	}
 
 	/// <summary>

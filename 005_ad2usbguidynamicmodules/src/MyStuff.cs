@@ -117,15 +117,15 @@ namespace ad2usbgui.dynamic.modules
             QuantumFoam.InsertTextView(getName() + " " + getVersion() + " initialized", false, true);
             QuantumFoam.AlphaMessageParsed += new MessageAlphaParsedHandler(myAlphaMessageParsed);
             QuantumFoam.ProcessLRRMessage += new ProcessLRRMessageDelegate(myProcessLRRMessage);
-            // Sends the offline mail when the host shuts down. SendAlert is asynchronous, so the
-            // mail may not finish if the process exits right after.
+            // Sends the offline mail when the host shuts down, and waits for it, since the
+            // process exits right after.
             QuantumFoam.OnDestroy += new OnDestroyHandler(destroy);
             return 1;
         }
 
         public void destroy()
         {
-            SendAlert("System Offline", "AD2USBGUI is exiting.");
+            SendAlert("System Offline", "AD2USBGUI is exiting.", true);
         }
 
         public void myProcessLRRMessage(string Buffer, string Type)
@@ -341,10 +341,10 @@ namespace ad2usbgui.dynamic.modules
 
         /// <summary>
         /// Returns false only for errors raised while building or starting the send, such as a bad
-        /// address, a non-numeric port, or null settings. Delivery failures arrive later in
-        /// SendCompletedCallback.
+        /// address, a non-numeric port, or null settings, and, when bWait is set, failures of the
+        /// send itself. Other delivery failures arrive later in SendCompletedCallback.
         /// </summary>
-        public bool SendAlert(String Subject, String AlertMessage)
+        public bool SendAlert(String Subject, String AlertMessage, bool bWait = false)
         {
 
             try
@@ -380,7 +380,14 @@ namespace ad2usbgui.dynamic.modules
                 // SendAsync returns right away. The SmtpClient and message are not disposed here,
                 // and a client throws if asked to send again while busy, which is another reason a
                 // fresh one is made each call.
-                SmtpServer.SendAsync(mail, "testmessage");
+                if (bWait)
+                {
+                    SmtpServer.Send(mail);
+                }
+                else
+                {
+                    SmtpServer.SendAsync(mail, "testmessage");
+                }
             }
             catch (Exception ex)
             {
