@@ -66,6 +66,48 @@ namespace ad2usbgui.tests
 			}
 		}
 
+		/// <summary>
+		/// Whether the Layout tab shows the overlay's red at floor plan point x, y.
+		/// </summary>
+		private static bool Red(Rig rig, int x, int y)
+		{
+			Rig.Pump(() => false, 1);
+			DrawingArea area = rig.Get<DrawingArea>("floorplandrawingarea");
+			x = x * area.Allocation.Width / rig.qf.m_floorplanpixbuf.Width;
+			y = y * area.Allocation.Height / rig.qf.m_floorplanpixbuf.Height;
+			Gdk.Pixbuf shot = Gdk.Pixbuf.FromDrawable(area.GdkWindow, area.Colormap, x, y, 0, 0, 1, 1);
+			return (System.Runtime.InteropServices.Marshal.ReadInt32(shot.Pixels) & 0xFFFFFF) == 0xFF;
+		}
+
+		[Test]
+		public void FloorPlanOverlayEndsAfterItsAlert()
+		{
+			using (Rig rig = new Rig())
+			{
+				rig.Run(SystemState.RunMode);
+				// The configured "Back Door", as Initialize adds it.
+				Sensor door = new Sensor();
+				door.Layout = "outline";
+				door.Coords = new int[] { 200, 150, 390, 290 };
+				door.SerialNumber = 234567;
+				door.Name = "Back Door";
+				door.Type = "DOOR";
+				door.Active = true;
+				rig.qf.m_floorplansensors.Add(door);
+				rig.qf.m_floorplanpixbuf = rig.qf.GetImageFromCache("floorplan.png", "unknown-icon.png");
+				rig.qf.m_notebook.CurrentPage = rig.qf.m_notebook.PageNum(rig.Get<Widget>("hbox3"));
+				Feed(rig, "!RFX:0234567,02");
+				rig.Call("updatefloorplangraphic");
+				Assert.IsTrue(Red(rig, 300, 150));
+				for (int tick = 0; tick < 20; tick++)
+				{
+					rig.Call("updatefloorplangraphic");
+				}
+				Assert.IsFalse(door.Active);
+				Assert.IsFalse(Red(rig, 300, 150));
+			}
+		}
+
 		[Test]
 		public void ConfiguredSensorsAreListedAndTheirChangesReachTheModules()
 		{

@@ -2306,6 +2306,8 @@ public partial class MainWindow : Gtk.Window
 		{
 			Sensor s = (Sensor)qf.m_floorplansensors[i];
 			int alertduration = s.AlertDuration;
+			// Each tick uses up one of the alert's ten, so an idle sensor's overlay is cleared.
+			if (s.AlertDuration > 0){s.AlertDuration--;}
 			if (s.Layout == "radar")
 			{
 				
