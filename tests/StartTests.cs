@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Gtk;
 using NUnit.Framework;
 
@@ -11,12 +12,14 @@ namespace ad2usbgui.tests
 		[Test]
 		public void StartLoadsModulesAndWaitsForTheDevice()
 		{
-			string dir = App.Copy();
+			string dir = App.Copy("floorplan_image", "");
 			File.WriteAllText(Path.Combine(dir, "modules", "keypad.dll.disabled"), "");
 			File.WriteAllText(Path.Combine(dir, "modules", "broken.dll"), "not a module");
 			using (Proc app = App.Start(dir))
 			{
 				app.WaitFor("Waiting for communication to AlarmDecoder to open", 60);
+				Thread.Sleep(1000);
+				StringAssert.Contains("OnRealized", app.Output);
 				StringAssert.Contains("Starting AlarmDecoderApp build #", app.Output);
 				StringAssert.Contains("Skipping Loaded Module File: keypad.dll", app.Output);
 				StringAssert.Contains("Error loading module 'broken.dll'. Is this a real module?", app.Output);
@@ -26,6 +29,7 @@ namespace ad2usbgui.tests
 				}
 				StringAssert.DoesNotContain("keypad V1.0 initialized", app.Output);
 				Assert.IsFalse(File.Exists(Path.Combine(dir, "exception_error_log.txt")));
+				Assert.IsFalse(app.p.HasExited);
 			}
 		}
 

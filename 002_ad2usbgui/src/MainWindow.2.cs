@@ -2288,6 +2288,8 @@ public partial class MainWindow : Gtk.Window
 	/// </summary>
 	protected void updatefloorplangraphic()
 	{
+		// Without a floor plan image there is nothing to animate, as in the expose handler.
+		if(qf.m_floorplanpixbuf==null){return;}
 		// Stretch factors map floor plan image pixels to the last visible size recorded by the
 		// expose handler.
 		int h = qf.m_floorplanpixbuf.Height;

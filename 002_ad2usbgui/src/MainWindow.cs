@@ -453,11 +453,12 @@ namespace ad2usbgui {
             // the configuration and may maximize the window.
             this.DefaultWidth = 612;
             this.DefaultHeight = 537;
-            this.Show();
-            // Handlers are connected after the window is built and shown, so none of them fire
-            // while the widget tree is only partly built.
-            this.DeleteEvent += new Gtk.DeleteEventHandler(this.OnDeleteEvent);
+            // Realized is connected before Show, which realizes the window. The other handlers are
+            // connected after the window is built and shown, so none of them fire while the widget
+            // tree is only partly built.
             this.Realized += new System.EventHandler(this.OnRealized);
+            this.Show();
+            this.DeleteEvent += new Gtk.DeleteEventHandler(this.OnDeleteEvent);
             this.harddiskAction.Activated += new System.EventHandler(this.OnFirmwareUploadActionActivated);
             this.infoAction.Activated += new System.EventHandler(this.OnInfoActionActivated);
             this.ExitAction.Activated += new System.EventHandler(this.OnExitActionActivated);
