@@ -40,6 +40,8 @@ namespace ad2usbgui.tests
 				Assert.AreEqual("ARMED ***AWAY***May Exit Now    ", rig.qf.m_Message.Text);
 				Rig.Pump(() => rig.qf.m_Message.Cursor == 5, 10);
 				Assert.AreEqual("Panel Progamming Mode", rig.Get<Label>("lblStatus").Text);
+				device.Send("text FAULT {ZONE 3}");
+				Rig.Pump(() => rig.qf.m_Message.Text.StartsWith("FAULT {ZONE 3}"), 10);
 			}
 		}
 

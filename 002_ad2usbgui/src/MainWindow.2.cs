@@ -1771,7 +1771,7 @@ public partial class MainWindow : Gtk.Window
 		}
 		lock(qf.m_thread_lock)
 		{
-			string tempstring = string.Format(strText);
+			string tempstring = strText;
 			if(bNewLine)
 			{
 				tempstring+="\n";
