@@ -447,7 +447,7 @@ public partial class MainWindow : Gtk.Window
 			// column 2.
 			date_column.SortColumnId=7;
 			qf.m_RFTreeView.AppendColumn (date_column);
-			treestore.SetSortColumnId(2,SortType.Descending);
+			treestore.SetSortColumnId(7,SortType.Descending);
 			CellRendererPixbuf strip_renderer = new CellRendererPixbuf ();
 			TreeViewColumn strip_column = new TreeViewColumn ("STATUS ICONS", strip_renderer, "pixbuf", TreeStoreColumns.IMAGE_STRIP);
 			// The strip pixbuf isn't stored in the model. RenderImageStrip builds it from columns
@@ -2751,9 +2751,10 @@ public partial class MainWindow : Gtk.Window
 		
 		InsertTextView("Extracting files from module zip archive into modules folder",false,true,true);
 		bool bUnzipped=false;
+		ZipInputStream zipInStream = null;
 		try
 		{
-			ZipInputStream zipInStream = new ZipInputStream(File.OpenRead(archiveFilenameIn));
+			zipInStream = new ZipInputStream(File.OpenRead(archiveFilenameIn));
 			
 			ZipEntry entry;
 			while ((entry = zipInStream.GetNextEntry()) != null)
@@ -2834,6 +2835,11 @@ public partial class MainWindow : Gtk.Window
 			string subject="Exception occured while extract zip " + archiveFilenameIn + " msg " + file_exception.Message ;
 			InsertTextView(subject,false,true,true);
 			return false;
+		}
+		finally
+		{
+			// The archive and its file are closed whether or not the install worked.
+			if(zipInStream != null){zipInStream.Close();}
 		}
 		return bUnzipped;
 	}
