@@ -51,10 +51,12 @@ namespace ad2usbgui.tests
 				Rig.Answer<MessageDialog>(ResponseType.Yes);
 				Rig.Key(rig.w, (uint)Gdk.Key.b, Gdk.ModifierType.Mod1Mask);
 				device.WaitFor("<< \\x02\\x02\\x02", 10);
+				Rig.Answer<MessageDialog>(ResponseType.Yes);
+				Rig.Key(rig.w, (uint)Gdk.Key.b, Gdk.ModifierType.Mod1Mask | Gdk.ModifierType.Mod2Mask);
 				rig.qf.SendKeys("END\r\n");
 				device.WaitFor("<< END", 10);
 				StringAssert.DoesNotContain("<< 7", device.Output);
-				Assert.AreEqual(1, device.Output.Split(new string[] { "\\x02" }, StringSplitOptions.None).Length / 3);
+				Assert.AreEqual(2, device.Output.Split(new string[] { "\\x02" }, StringSplitOptions.None).Length / 3);
 			}
 		}
 

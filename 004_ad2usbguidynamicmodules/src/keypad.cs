@@ -195,9 +195,9 @@ namespace ad2usbgui.@dynamic.modules
         {
             bool isAlt = false;
 
-            // This is an exact match on the whole modifier mask, not a bit test, so isAlt is set
-            // only when Mod1 is the single modifier held.
-            if (args.Event.State == ModifierType.Mod1Mask)
+            // Lock bits such as Caps Lock and Num Lock are masked off first; then this is an exact
+            // match, so isAlt is set only when Mod1 is the single modifier held.
+            if ((args.Event.State & Accelerator.DefaultModMask) == ModifierType.Mod1Mask)
             {
                 isAlt = true;
             }
