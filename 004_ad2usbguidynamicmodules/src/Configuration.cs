@@ -36,8 +36,14 @@ namespace ad2usbgui.dynamic.modules
             XmlSerializer s = new XmlSerializer(typeof(Configuration));
             TextReader r = File.OpenText(file);
             Configuration c;
-            c = (Configuration)s.Deserialize(r);
-            r.Close();
+            try
+            {
+                c = (Configuration)s.Deserialize(r);
+            }
+            finally
+            {
+                r.Close();
+            }
             return c;
         }
     }

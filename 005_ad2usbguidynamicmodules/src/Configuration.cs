@@ -80,16 +80,21 @@ namespace ad2usbgui.dynamic.modules
         }
         
         /// <summary>
-        /// Throws if the file is missing or holds bad XML. If an exception is thrown, the reader is
-        /// not closed.
+        /// Throws if the file is missing or holds bad XML. The reader is closed either way.
         /// </summary>
         public static Configuration Deserialize(string file)
         {
             XmlSerializer s = new XmlSerializer(typeof(Configuration));
             TextReader r = File.OpenText(file);
             Configuration c;
-            c = (Configuration)s.Deserialize(r);
-            r.Close();
+            try
+            {
+                c = (Configuration)s.Deserialize(r);
+            }
+            finally
+            {
+                r.Close();
+            }
             return c;
         }
 

@@ -27,15 +27,22 @@ namespace ad2usbgui.dynamic.modules
     }
 
     /// <summary>
-    /// Throws if the file is missing or is not valid Configuration XML, and a throw here leaves the
-    /// reader open.
+    /// Throws if the file is missing or is not valid Configuration XML; the reader is closed either
+    /// way.
     /// </summary>
     public static Configuration Deserialize(string file)
     {
       XmlSerializer serializer = new XmlSerializer(typeof(Configuration));
       StreamReader reader = File.OpenText(file);
-      Configuration config = (Configuration)serializer.Deserialize(reader);
-      reader.Close();
+      Configuration config;
+      try
+      {
+        config = (Configuration)serializer.Deserialize(reader);
+      }
+      finally
+      {
+        reader.Close();
+      }
       return config;
     }
 
