@@ -84,9 +84,8 @@ namespace ad2usbgui.dynamic.modules
     public int myIdleLoop()
     {
       DateTime m_CurrentTime = DateTime.Now;
-      // Seconds is only the seconds part of the gap, from 0 to 59, so a gap of 70 seconds gives 10
-      // and does not pass.
-      if ((m_CurrentTime - m_LastTime).Seconds > 10)
+      // TotalSeconds is the whole gap, so a gap of 70 seconds passes.
+      if ((m_CurrentTime - m_LastTime).TotalSeconds > 10)
       {
         m_LastTime = m_CurrentTime;
       }
