@@ -5,8 +5,8 @@ BIN = bin
 MODULES = $(BIN)/modules
 STUBS = $(BIN)/IgeMacIntegration.dll $(BIN)/OSXIntegration.Framework.dll $(BIN)/webkit-sharp.dll
 EXE = $(BIN)/alarmdecodergui.exe
-EXE_SRC = $(wildcard 001_ad2usbgui/src/*/*.cs 001_ad2usbgui/src/*/*/*.cs 002_ad2usbgui/src/*.cs)
-RES = 002_ad2usbgui/resources
+EXE_SRC = $(wildcard ad2usbgui/src/*.cs ad2usbgui/src/*/*.cs ad2usbgui/src/*/*/*.cs)
+RES = ad2usbgui/resources
 EXE_RES = -resource:$(RES)/BrileRel.ico,BrileRel.ico -resource:$(RES)/BrileRel-1.ico,BrileRel-1.ico \
 	-resource:$(RES)/led-off.png,led-off.png -resource:$(RES)/unknown-icon.png,unknown-icon.png \
 	-resource:$(RES)/log-icon.png,ad2usbgui.resources.log-icon.png \
@@ -26,12 +26,12 @@ $(BIN)/%.dll: stubs/%.cs
 	@mkdir -p $(BIN)
 	$(MCS) -target:library $(GTK) -out:$@ $<
 
-$(EXE): $(EXE_SRC) $(STUBS) $(wildcard $(RES)/*) 002_ad2usbgui/alarmdecodergui.exe.config
+$(EXE): $(EXE_SRC) $(STUBS) $(wildcard $(RES)/*) ad2usbgui/alarmdecodergui.exe.config
 	@mkdir -p $(BIN)/resources $(MODULES)
 	$(MCS) -target:winexe -out:$@ $(GTK) -r:Mono.Posix -r:System.Configuration -r:System.Web \
 		-r:ICSharpCode.SharpZipLib -r:$(BIN)/IgeMacIntegration.dll -r:$(BIN)/OSXIntegration.Framework.dll \
 		$(EXE_RES) $(EXE_SRC)
-	cp 002_ad2usbgui/alarmdecodergui.exe.config $(BIN)/
+	cp ad2usbgui/alarmdecodergui.exe.config $(BIN)/
 	cp $(RES)/*.png $(BIN)/resources/
 
 # Each module: its sources, its glade file embedded under its own name, its config and images.
@@ -41,10 +41,10 @@ $(MODULES)/$(1).dll: $(EXE) $(wildcard $(2)/src/*)
 	cp $(2)/src/*.config $(MODULES)/ 2>/dev/null || true
 	cp $(2)/resources/*.png $(BIN)/resources/ 2>/dev/null || true
 endef
-$(eval $(call module,MyExample,003_ad2usbguidynamicmodules,,glade-example.glade))
-$(eval $(call module,keypad,004_ad2usbguidynamicmodules,,glade-keypad.glade))
-$(eval $(call module,MyStuff,005_ad2usbguidynamicmodules,-r:System.Xml,glade-mystuff.glade))
-$(eval $(call module,webkit,006_ad2usbguidynamicmodules,-r:$(BIN)/webkit-sharp.dll,glade-webkit.glade))
+$(eval $(call module,MyExample,ad2usbguidynamicmodules/MyExample,,glade-example.glade))
+$(eval $(call module,keypad,ad2usbguidynamicmodules/keypad,,glade-keypad.glade))
+$(eval $(call module,MyStuff,ad2usbguidynamicmodules/MyStuff,-r:System.Xml,glade-mystuff.glade))
+$(eval $(call module,webkit,ad2usbguidynamicmodules/webkit,-r:$(BIN)/webkit-sharp.dll,glade-webkit.glade))
 
 $(TESTS): all $(wildcard tests/*.cs)
 	$(MCS) -target:library -out:$@ $(MODULE_REFS) -pkg:nunit -r:System.Configuration -r:ICSharpCode.SharpZipLib -r:$(BIN)/webkit-sharp.dll \
