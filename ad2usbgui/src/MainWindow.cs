@@ -433,12 +433,12 @@ public partial class MainWindow : Gtk.Window
 			TreeViewColumn type_column = new TreeViewColumn ("TYPE", new CellRendererText (),"text", TreeStoreColumns.TYPE);
 			type_column.Clickable=true;
 			type_column.SortIndicator=true;
-			type_column.SortColumnId=0;
+			type_column.SortColumnId=TreeStoreColumns.TYPE;
 			qf.m_RFTreeView.AppendColumn (type_column);
 			TreeViewColumn id_column = new TreeViewColumn ("ID", new CellRendererText (),"text", TreeStoreColumns.NAME);
 			id_column.Clickable=true;
 			id_column.SortIndicator=true;
-			id_column.SortColumnId=1;
+			id_column.SortColumnId=TreeStoreColumns.NAME;
 			qf.m_RFTreeView.AppendColumn (id_column);
 			TreeViewColumn date_column = new TreeViewColumn ("Date", new CellRendererText (),"text", TreeStoreColumns.DATESTRING);
 			date_column.Clickable=true;

@@ -93,12 +93,12 @@ namespace ad2usbgui
 			// Internal child ad2usbgui.KeypadBitMaskInput.VBox
 			global::Gtk.VBox w1 = this.VBox;
 			w1.Name = "dialog1_VBox";
-			w1.BorderWidth = ((uint)(2));
+			w1.BorderWidth = 2;
 			// Container child dialog1_VBox.Gtk.Box+BoxChild
-			this.table1 = new global::Gtk.Table (((uint)(4)), ((uint)(8)), false);
+			this.table1 = new global::Gtk.Table (4, 8, false);
 			this.table1.Name = "table1";
-			this.table1.RowSpacing = ((uint)(6));
-			this.table1.ColumnSpacing = ((uint)(6));
+			this.table1.RowSpacing = 6;
+			this.table1.ColumnSpacing = 6;
 			// Row 0 buttons, for addresses 0-7, request width 45. All other rows request 40.
 			this.togglebutton1 = CreateAddressButton ("togglebutton1", "0", 45, 0, 0);
 			this.togglebutton10 = CreateAddressButton ("togglebutton10", "9", 40, 1, 1);
@@ -146,7 +146,7 @@ namespace ad2usbgui
 			global::Gtk.HButtonBox w3 = this.ActionArea;
 			w3.Name = "dialog1_ActionArea";
 			w3.Spacing = 10;
-			w3.BorderWidth = ((uint)(5));
+			w3.BorderWidth = 5;
 			w3.LayoutStyle = ((global::Gtk.ButtonBoxStyle)(global::Gtk.ButtonBoxStyle.End));
 			// Container child dialog1_ActionArea.Gtk.ButtonBox+ButtonBoxChild
 			this.buttonCancel = new global::Gtk.Button ();

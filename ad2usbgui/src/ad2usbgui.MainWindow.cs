@@ -145,8 +145,8 @@ namespace ad2usbgui {
             // LoadFromResource needs an exact manifest resource name and throws if it isn't
             // embedded, so the window would fail to build.
             this.Icon = Gdk.Pixbuf.LoadFromResource("BrileRel.ico");
-            this.WindowPosition = ((Gtk.WindowPosition)(1));
-            this.BorderWidth = ((uint)(1));
+            this.WindowPosition = Gtk.WindowPosition.Center;
+            this.BorderWidth = 1;
             // Container child ad2usbgui.MainWindow.Gtk.Container+ContainerChild
             this.vpaned = new Gtk.VPaned();
             this.vpaned.Name = "vpaned";
@@ -188,7 +188,7 @@ namespace ad2usbgui {
             // Placeholder text. UpdateDisplay overwrites it with the programming-mode text or an
             // empty string on every parsed keypad message.
             this.lblStatus.LabelProp = Mono.Unix.Catalog.GetString("Initializing");
-            this.lblStatus.Justify = ((Gtk.Justification)(1));
+            this.lblStatus.Justify = Gtk.Justification.Right;
             this.hbox5.Add(this.lblStatus);
             Gtk.Box.BoxChild w8 = ((Gtk.Box.BoxChild)(this.hbox5[this.lblStatus]));
             w8.Position = 1;
@@ -236,7 +236,7 @@ namespace ad2usbgui {
             this.mylcd = new global::MyLCDDisplay.MyLCD();
             // The event mask set here decides which input events the LCD widget receives. Changing
             // it changes what the widget can react to.
-            this.mylcd.Events = ((Gdk.EventMask)(256));
+            this.mylcd.Events = Gdk.EventMask.ButtonPressMask;
             this.mylcd.Name = "mylcd";
             this.lcd_hbox.Add(this.mylcd);
             Gtk.Box.BoxChild w13 = ((Gtk.Box.BoxChild)(this.lcd_hbox[this.mylcd]));
@@ -276,7 +276,7 @@ namespace ad2usbgui {
             this.vbuttonbox1 = new Gtk.VButtonBox();
             this.vbuttonbox1.Name = "vbuttonbox1";
             // The layout style fixes how the two buttons are spaced in the vertical column.
-            this.vbuttonbox1.LayoutStyle = ((Gtk.ButtonBoxStyle)(3));
+            this.vbuttonbox1.LayoutStyle = Gtk.ButtonBoxStyle.Start;
             // Container child vbuttonbox1.Gtk.ButtonBox+ButtonBoxChild
             this.buttonReset = new Gtk.Button();
             this.buttonReset.TooltipMarkup = "Restart the AD2USB device.";
@@ -311,7 +311,7 @@ namespace ad2usbgui {
             // Container child hpaned1.Gtk.Paned+PanedChild
             this.GtkScrolledWindow = new Gtk.ScrolledWindow();
             this.GtkScrolledWindow.Name = "GtkScrolledWindow";
-            this.GtkScrolledWindow.ShadowType = ((Gtk.ShadowType)(1));
+            this.GtkScrolledWindow.ShadowType = Gtk.ShadowType.In;
             // Container child GtkScrolledWindow.Gtk.Container+ContainerChild
             this.txtLog = new Gtk.TextView();
             this.txtLog.CanFocus = true;
@@ -410,7 +410,7 @@ namespace ad2usbgui {
             // Container child notebook1.Gtk.Notebook+NotebookChild
             this.GtkScrolledWindow1 = new Gtk.ScrolledWindow();
             this.GtkScrolledWindow1.Name = "GtkScrolledWindow1";
-            this.GtkScrolledWindow1.ShadowType = ((Gtk.ShadowType)(1));
+            this.GtkScrolledWindow1.ShadowType = Gtk.ShadowType.In;
             // Container child GtkScrolledWindow1.Gtk.Container+ContainerChild
             this.RFTreeView = new Gtk.TreeView();
             this.RFTreeView.CanFocus = true;
