@@ -74,8 +74,8 @@ namespace ad2usbgui
 			child.BottomAttach = top + 1;
 			child.LeftAttach = left;
 			child.RightAttach = left + 1;
-			child.XOptions = ((global::Gtk.AttachOptions)(global::Gtk.AttachOptions.Fill));
-			child.YOptions = ((global::Gtk.AttachOptions)(global::Gtk.AttachOptions.Fill));
+			child.XOptions = global::Gtk.AttachOptions.Fill;
+			child.YOptions = global::Gtk.AttachOptions.Fill;
 			return button;
 		}
 
@@ -89,7 +89,7 @@ namespace ad2usbgui
 			// The icon is read from an embedded resource, so it must be present in the assembly
 			// when the dialog is built.
 			this.Icon = global::Gdk.Pixbuf.LoadFromResource ("BrileRel-1.ico");
-			this.WindowPosition = ((global::Gtk.WindowPosition)(global::Gtk.WindowPosition.CenterOnParent));
+			this.WindowPosition = global::Gtk.WindowPosition.CenterOnParent;
 			// Internal child ad2usbgui.KeypadBitMaskInput.VBox
 			global::Gtk.VBox w1 = this.VBox;
 			w1.Name = "dialog1_VBox";
@@ -147,7 +147,7 @@ namespace ad2usbgui
 			w3.Name = "dialog1_ActionArea";
 			w3.Spacing = 10;
 			w3.BorderWidth = 5;
-			w3.LayoutStyle = ((global::Gtk.ButtonBoxStyle)(global::Gtk.ButtonBoxStyle.End));
+			w3.LayoutStyle = global::Gtk.ButtonBoxStyle.End;
 			// Container child dialog1_ActionArea.Gtk.ButtonBox+ButtonBoxChild
 			this.buttonCancel = new global::Gtk.Button ();
 			this.buttonCancel.CanDefault = true;
